@@ -28,7 +28,7 @@ namespace PrileFen
             _objMgr = objMgr;
             BindingContext = objMgr;
 
-            Title = Resources.ProductionOrder;
+            Title = Properties.Resources.ProductionOrder;
             Appearing += MachineSelectionOrderPosSelectionPage_Appearing;
             Disappearing += MachineSelectionOrderPosSelectionPage_Disappearing;
 

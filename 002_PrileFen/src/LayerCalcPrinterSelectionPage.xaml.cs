@@ -41,7 +41,7 @@ namespace PrileFen
 
             _objMgr = objMgr;
             BindingContext = objMgr;
-            Title = Resources.PrinterSelection;
+            Title = Properties.Resources.PrinterSelection;
             Appearing += RetailPrinterSelectionPage_Appearing;
             Disappearing += RetailPrinterSelectionPage_Disappearing;
         }

@@ -1,5 +1,7 @@
 namespace PrileFen.Helpers
 {
+    public delegate void ButtonViewChangedHandler();
+
     public class SegmentedButton
     {
         private string _strTitle = "";
