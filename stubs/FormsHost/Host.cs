@@ -70,6 +70,7 @@ namespace FormsHost
                 {
                     IReadOnlyList<Page> objStack = objNav.Navigation.NavigationStack;
                     objStack[objStack.Count - 2].SendDisappearing();
+                    e.Page.IsPlatformEnabled = true;
                     e.Page.SendAppearing();
                 };
                 objNav.Popped += (s, e) =>
@@ -77,6 +78,7 @@ namespace FormsHost
                     e.Page.SendDisappearing();
                     objNav.CurrentPage.SendAppearing();
                 };
+                objNav.IsPlatformEnabled = objNav.CurrentPage.IsPlatformEnabled = true;
                 objNav.SendAppearing();
                 return App;
             });
@@ -299,11 +301,10 @@ namespace FormsHost
                 return strName + " is disabled";
             }
 
-            BindablePropertyKey objFocused = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-            ((IVisualElementController)objEntry).SetValueFromRenderer(objFocused, true);
+            ((IVisualElementController)objEntry).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
             objEntry.Text = strText;
             objEntry.SendCompleted();
-            ((IVisualElementController)objEntry).SetValueFromRenderer(objFocused, false);
+            ((IVisualElementController)objEntry).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
             return "";
         }
 

@@ -23,7 +23,7 @@ namespace FormsHost
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine("error: " + ex.Message);
+                    Console.WriteLine("error: " + ex.InnerException);
                 }
             }
         }
