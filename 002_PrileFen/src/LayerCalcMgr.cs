@@ -996,7 +996,7 @@ namespace PrileFen
 
         public string GetMinimumServiceVersion()
         {
-            return ""; 
+            return Settings.MinServiceVersion;
         }
         #endregion
 

@@ -23,7 +23,7 @@ namespace FormsHost
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine("error: " + ex.InnerException);
+                    Console.WriteLine("error: " + (ex.InnerException ?? ex).Message);
                 }
             }
         }
