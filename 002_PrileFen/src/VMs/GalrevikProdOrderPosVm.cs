@@ -229,6 +229,24 @@ namespace PrileFen.VMs
         }
 
         /// <summary>
+        /// Display text of PlannedFrom, short date and time in the current culture.
+        /// </summary>
+        [JsonIgnore]
+        public string PlannedFromGui
+        {
+            get { return PlannedFrom.ToString("g"); }
+        }
+
+        /// <summary>
+        /// Display text of PlannedTo, short date and time in the current culture.
+        /// </summary>
+        [JsonIgnore]
+        public string PlannedToGui
+        {
+            get { return PlannedTo.ToString("g"); }
+        }
+
+        /// <summary>
         /// Never null after construction, but a null set or null JSON value replaces it.
         /// </summary>
         private GalrevikProdOrderPosValuesVm _objPosValues = new GalrevikProdOrderPosValuesVm();
