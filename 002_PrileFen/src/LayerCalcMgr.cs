@@ -136,6 +136,8 @@ namespace PrileFen
             _objGuiMessageTimer = new TPTimer(TimeSpan.FromSeconds(1), _objGuiMessageTimer_Elapsed);
             StartOrStopTimer(true);
 
+            _objStopReasonTimer = new TPTimer(TimeSpan.FromSeconds(1), _objStopReasonTimer_Elapsed);
+
             Settings.MinServiceVersion = _strMinServiceVersion;
 
             try
