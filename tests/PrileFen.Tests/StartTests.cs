@@ -12,7 +12,7 @@ namespace PrileFen.Tests
         [Fact]
         public void Without_a_service_url_the_licence_check_shows_the_service_error()
         {
-            App objApp = Launch(blnWithService: false);
+            Launch(blnWithService: false);
 
             WaitForScreen("Service error:");
             Assert.StartsWith("== Galrevik layer calculator", Screen);
@@ -23,7 +23,7 @@ namespace PrileFen.Tests
         [Fact]
         public void The_licence_server_refuses_so_the_licence_stays_closed()
         {
-            App objApp = Launch();
+            Launch();
             LayerCalcMgr objMgr = Ui(() => ((LayerCalcPage)Host.CurrentPage).BindingContext as LayerCalcMgr);
 
             WaitForScreen("Licence not valid");
