@@ -1154,6 +1154,7 @@ namespace PrileFen
 
         public void DeselectAllStopReasons()
         {
+            _objCurrentStopReason = null;
             if(_objStopReasons != null && _objStopReasons.Count > 0)
             {
                 foreach (StopReasonVm s in _objStopReasons)
@@ -1169,6 +1170,7 @@ namespace PrileFen
             {
                 DeselectAllStopReasons();
                 objStopReason.IsSelected = true;
+                _objCurrentStopReason = objStopReason;
                 return;
             }
             else if (objStopReason == null)

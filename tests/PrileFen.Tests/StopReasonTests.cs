@@ -1,7 +1,10 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using FormsHost;
+using Newtonsoft.Json.Linq;
 using PrileFen.Helpers;
 using PrileFen.VMs;
 using Xunit;
@@ -54,13 +57,22 @@ namespace PrileFen.Tests
         }
 
         [Fact]
-        public void Update_stop_instance_keeps_the_id_the_service_returns()
+        public void Update_stop_instance_keeps_the_id_the_service_returns_and_sends_the_selected_reason()
         {
             LayerCalcMgr objMgr = LoggedInManager();
+            bool blnFound = false;
+            objMgr.StopReasonsFound += () => blnFound = true;
+            Ui(() => { objMgr.LoadStopReasons(); return 0; });
+            WaitFor(() => blnFound, "the stop reasons");
             FieldInfo objInstanceId = typeof(LayerCalcMgr).GetField("_intCurrentStopInstanceId", BindingFlags.Instance | BindingFlags.NonPublic);
+            var objReceived = (Dictionary<int, JObject>)typeof(LayerCalcService.Service).GetField("_objStopInstances", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Service);
+            Func<int> ReasonReceived = () => (int)objReceived[(int)objInstanceId.GetValue(objMgr)]["intStopReasonId"];
+
+            objMgr.SelectedStopReason(objMgr.StopReasonBarcodeReturn("%SR%2"));
             Ui(() => { objMgr.UpdateStopInstance(true); return 0; });
             WaitFor(() => (int)objInstanceId.GetValue(objMgr) != 0, "a stop instance id");
             int intFirst = (int)objInstanceId.GetValue(objMgr);
+            Assert.Equal(2, ReasonReceived());
 
             Ui(() => { objMgr.UpdateStopInstance(false); return 0; });
             Thread.Sleep(500);
@@ -69,6 +81,11 @@ namespace PrileFen.Tests
             objMgr.ResetForNewStopInstance(false);
             Ui(() => { objMgr.UpdateStopInstance(false); return 0; });
             WaitFor(() => (int)objInstanceId.GetValue(objMgr) > intFirst, "a new stop instance id");
+
+            objMgr.ClearStopInstance();
+            Ui(() => { objMgr.UpdateStopInstance(false); return 0; });
+            WaitFor(() => (int)objInstanceId.GetValue(objMgr) > intFirst + 1, "a stop instance id after the clear");
+            Assert.Equal(0, ReasonReceived());
         }
 
         [Fact]
