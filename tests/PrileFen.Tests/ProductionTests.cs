@@ -11,6 +11,8 @@ namespace PrileFen.Tests
         private static void ChooseMachine(int intRow)
         {
             Launch();
+            // The launch's licence check answers first, so that it cannot land over a later message.
+            WaitForScreen("Licence not valid");
             Run("tap btnSettings");
             Run("tap btnMachine");
             WaitForScreen(intRow + ": LC");
