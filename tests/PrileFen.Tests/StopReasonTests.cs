@@ -13,7 +13,7 @@ using static PrileFen.Tests.AppOnHost;
 namespace PrileFen.Tests
 {
     /// <summary>
-    /// Job 13: the manager's stop-reason calls, with a session at machine LC1 (3 seconds to a stop reason).
+    /// Job 13: the manager's stop-reason calls, with a session at machine LC1 (3 seconds to a stop reason) and its stop reasons loaded.
     /// </summary>
     public class StopReasonTests
     {
@@ -27,6 +27,10 @@ namespace PrileFen.Tests
             WaitFor(() => objMgr.IsCurrentMachineAvailable() && objMgr.IsCurrentTeamAvailable(), "machine and team");
             Ui(() => { objMgr.LoginSession(); return 0; });
             WaitFor(objMgr.IsSessionAvailable, "the session");
+            bool blnFound = false;
+            objMgr.StopReasonsFound += () => blnFound = true;
+            Ui(() => { objMgr.LoadStopReasons(); return 0; });
+            WaitFor(() => blnFound, "the stop reasons");
             return objMgr;
         }
 
@@ -34,10 +38,6 @@ namespace PrileFen.Tests
         public void Stop_reasons_load_and_one_is_selected_and_found_by_its_barcode()
         {
             LayerCalcMgr objMgr = LoggedInManager();
-            bool blnFound = false;
-            objMgr.StopReasonsFound += () => blnFound = true;
-            Ui(() => { objMgr.LoadStopReasons(); return 0; });
-            WaitFor(() => blnFound, "the stop reasons");
 
             Assert.True(objMgr.StopReasonBarcodeExists("%SR%2"));
             Assert.False(objMgr.StopReasonBarcodeExists("%SR%9"));
@@ -60,10 +60,6 @@ namespace PrileFen.Tests
         public void Update_stop_instance_keeps_the_id_the_service_returns_and_sends_the_selected_reason()
         {
             LayerCalcMgr objMgr = LoggedInManager();
-            bool blnFound = false;
-            objMgr.StopReasonsFound += () => blnFound = true;
-            Ui(() => { objMgr.LoadStopReasons(); return 0; });
-            WaitFor(() => blnFound, "the stop reasons");
             FieldInfo objInstanceId = typeof(LayerCalcMgr).GetField("_intCurrentStopInstanceId", BindingFlags.Instance | BindingFlags.NonPublic);
             var objReceived = (Dictionary<int, JObject>)typeof(LayerCalcService.Service).GetField("_objStopInstances", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Service);
             Func<int> ReasonReceived = () => (int)objReceived[(int)objInstanceId.GetValue(objMgr)]["intStopReasonId"];
