@@ -164,7 +164,7 @@ namespace PrileFen
                 {
                     _objGuiMessageTimer.Start();
                 }
-                else if (_objGuiMessageTimer.IsRunning)
+                else if (blnStart == false && _objGuiMessageTimer.IsRunning)
                 {
                     _objGuiMessageTimer.Stop();
                 }
@@ -747,6 +747,7 @@ namespace PrileFen
                 if (WifiStatusMessage != null)
                 {
                     WifiStatusMessage(0, Resources.Error);
+                    msgHandeled = true;
                 }
             }
 

@@ -322,9 +322,7 @@ namespace PrileFen
         private void PingSQLServer()
         {
 
-            // The chained assignment also resets the minimum service version label to Working, and
-            // nothing in this method sets it back.
-            txtSQLServerStatus.Text = txtMinServiceNumber.Text = Properties.Resources.WorkingDotDotDot;
+            txtSQLServerStatus.Text = Properties.Resources.WorkingDotDotDot;
             txtSQLServerStatus.TextColor = Color.Black;
 
             if (_objMgr != null)
@@ -334,18 +332,16 @@ namespace PrileFen
         }
         private void PingLicence()
         {
-            // Every chained assignment here also writes Working into the minimum service version
-            // label.
-            txtLicenceNumber.Text = txtMinServiceNumber.Text = Properties.Resources.WorkingDotDotDot;
+            txtLicenceNumber.Text = Properties.Resources.WorkingDotDotDot;
             txtLicenceNumber.TextColor = Color.Black;
 
-            txtLicenceStatus.Text = txtMinServiceNumber.Text = Properties.Resources.WorkingDotDotDot;
+            txtLicenceStatus.Text = Properties.Resources.WorkingDotDotDot;
             txtLicenceStatus.TextColor = Color.Black;
 
-            txtTimeLeft.Text = txtMinServiceNumber.Text = Properties.Resources.WorkingDotDotDot;
+            txtTimeLeft.Text = Properties.Resources.WorkingDotDotDot;
             txtTimeLeft.TextColor = Color.Black;
 
-            txtLicenceExpiryDate.Text = txtMinServiceNumber.Text = Properties.Resources.WorkingDotDotDot;
+            txtLicenceExpiryDate.Text = Properties.Resources.WorkingDotDotDot;
             txtLicenceExpiryDate.TextColor = Color.Black;
 
             // Labels switch to Working before the request, so a reply that comes back during the
@@ -358,7 +354,7 @@ namespace PrileFen
 
         private void PingService()
         {
-            txtServiceStatus.Text = txtMinServiceNumber.Text = Properties.Resources.WorkingDotDotDot;
+            txtServiceStatus.Text = Properties.Resources.WorkingDotDotDot;
             txtServiceStatus.TextColor = Color.Black;
 
             txtCurrentServiceNumber.Text = Properties.Resources.WorkingDotDotDot;

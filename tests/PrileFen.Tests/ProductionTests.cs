@@ -149,6 +149,13 @@ namespace PrileFen.Tests
             WaitForScreen("label lblInfo (red) \"Please log in\"");
             WaitFor(() => Log.Contains("sound: SadSound.wav"), "the error sound");
             WaitForScreen("label lblInfo \"\"", 8);
+
+            // Asking to start the timer that the manager already runs keeps it running.
+            LayerCalcMgr objMgr = Ui(() => new LayerCalcMgr());
+            string strMessage = null;
+            objMgr.GuiMessage += (blnIsError, strText) => strMessage = strText;
+            Ui(() => { objMgr.StopSettingsTimer(); objMgr.StartOrStopTimer(true); objMgr.ShowMessage(true, "Error"); return 0; });
+            WaitFor(() => strMessage == "", "the message timer", 8);
         }
     }
 }

@@ -122,6 +122,7 @@ namespace PrileFen.Tests
             WaitForScreen("label txtLicenceStatus (red) \"Unavailable and expired\"");
             WaitForScreen("label txtLicenceNumber \"000\"");
             WaitForScreen("label txtInternetStatus (red) \"Connection failure\"", 15);
+            Assert.Equal("165.01", Ui(() => Walk<Label>(Host.CurrentPage).Single(l => l.Text == "165.01").Text));
 
             Run("tap btnEmailInfo_Clicked");
             WaitFor(() => Log.Contains("share: Share: "), "the share sheet");
