@@ -94,6 +94,7 @@ namespace PrileFen
         private void Cell_OnAppearing(object sender, EventArgs e)
         {
             // Grid aller 2 Zeilen eingefaerben 
+            isRowEven = ((System.Collections.IList)lvMachines.ItemsSource).IndexOf(((ViewCell)sender).BindingContext) % 2 == 1;
             if (isRowEven)
             {
                 ViewCell cell = (ViewCell)sender;
@@ -112,10 +113,6 @@ namespace PrileFen
                     cell.View.BackgroundColor = (Color)Application.Current.Resources["GridCellColorAlternative"];
                 }
             }
-            // Toggles once per appearing cell, so the stripe follows the order in which cells
-            // appear, not the item index; recycled or re-shown cells can get the other color. The
-            // flag is never reset when the page reappears.
-            isRowEven = !isRowEven;
         }
 
         /// <summary>Gewählte Maschine übernehmen und Seite schließen</summary>

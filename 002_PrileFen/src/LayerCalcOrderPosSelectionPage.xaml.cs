@@ -47,6 +47,8 @@ namespace PrileFen
 
         private void Cell_OnAppearing(object sender, System.EventArgs e)
         {
+            // The colour follows the item's index; the first row gets the alternative colour.
+            isRowEven = ((System.Collections.IList)lvOrderPos.ItemsSource).IndexOf(((ViewCell)sender).BindingContext) % 2 == 1;
             if (isRowEven)
             {
                 var viewCell = (ViewCell)sender;
@@ -64,10 +66,6 @@ namespace PrileFen
                     viewCell.View.BackgroundColor = (Color) Application.Current.Resources["GridCellColorAlternative"];
                 }
             }
-            // The flag flips on every cell's Appearing, so colouring follows the order cells
-            // appear in, not the item's index. The first cell to appear gets the alternative
-            // colour because the flag starts false.
-            isRowEven = !isRowEven;
         }
         
 

@@ -100,6 +100,8 @@ namespace PrileFen
 
         private void Cell_OnAppearing(object sender, EventArgs e)
         {
+            // The colour follows the item's index; the first row gets the alternative colour.
+            isRowEven = ((System.Collections.IList)lvPrinters.ItemsSource).IndexOf(((ViewCell)sender).BindingContext) % 2 == 1;
             if (isRowEven)
             {
                 var cell = (ViewCell)sender;
@@ -116,9 +118,6 @@ namespace PrileFen
                     cell.View.BackgroundColor = (Color)Application.Current.Resources["GridCellColorAlternative"];
                 }
             }
-            // The parity flips on every cell that appears, not per list index, so colours follow
-            // the order in which cells are realised.
-            isRowEven = !isRowEven;
         }
 
         #endregion

@@ -56,7 +56,7 @@ namespace PrileFen.VMs
             set 
             { 
                 _blnIsSelected = value;
-                OnPropertyChanged("Shift");
+                OnPropertyChanged("IsSelected");
                 OnPropertyChanged("ImageRes");
             }
         }
