@@ -38,8 +38,8 @@ namespace PrileFen
 
             Title = Properties.Resources.LayerCalc;
 
-            Appearing += RetailPrinterSelectionPage_Appearing;
-            Disappearing += RetailPrinterSelectionPage_Disappearing;
+            Appearing += LayerCalcMachineSelectionPage_Appearing;
+            Disappearing += LayerCalcMachineSelectionPage_Disappearing;
         }
 
         /// <summary>Erneute Behandlung des BackButton blocken</summary>
@@ -58,7 +58,7 @@ namespace PrileFen
         /// <summary>Beim Zeigen der Seite die anzuzeigenden Maschinen holen.</summary>
         /// <param name="sender">Auslöser</param>
         /// <param name="e">EventArgs</param>
-        private void RetailPrinterSelectionPage_Appearing(object sender, EventArgs e)
+        private void LayerCalcMachineSelectionPage_Appearing(object sender, EventArgs e)
         {
             // Subscribed on every Appearing and removed on Disappearing, so the handler is
             // attached once while the page is visible; it must be in place before loadMachines
@@ -81,7 +81,7 @@ namespace PrileFen
         /// <summary>Event abmelden</summary>
         /// <param name="sender">Auslöser</param>
         /// <param name="e">EventArgs</param>
-        private void RetailPrinterSelectionPage_Disappearing(object sender, EventArgs e)
+        private void LayerCalcMachineSelectionPage_Disappearing(object sender, EventArgs e)
         {
             // Paired with the subscription in Appearing; without it each return to the page would
             // add another handler to the shared manager.

@@ -679,7 +679,7 @@ namespace PrileFen
 
         public async void PingSQLServer()
         {
-            bool printerConectionIsReachable = false;
+            bool serverIsReachable = false;
             string strServiceurl = Settings.ServiceURL;
 
             string[] strServiceURLSplit = strServiceurl.Split(new[] { "//", ":" }, StringSplitOptions.RemoveEmptyEntries);
@@ -687,10 +687,10 @@ namespace PrileFen
 
             if (strServiceURI != null)
             {
-                printerConectionIsReachable = await CrossConnectivity.Current.IsReachable(strServiceURI, 10000);
+                serverIsReachable = await CrossConnectivity.Current.IsReachable(strServiceURI, 10000);
             }
 
-            if (printerConectionIsReachable == true)
+            if (serverIsReachable == true)
             {
                 if (PingSqlServerMessage != null)
                 {

@@ -29,18 +29,18 @@ namespace PrileFen
             BindingContext = objMgr;
 
             Title = Properties.Resources.ProductionOrder;
-            Appearing += MachineSelectionOrderPosSelectionPage_Appearing;
-            Disappearing += MachineSelectionOrderPosSelectionPage_Disappearing;
+            Appearing += LayerCalcOrderPosSelectionPage_Appearing;
+            Disappearing += LayerCalcOrderPosSelectionPage_Disappearing;
 
             lvOrderPos.ItemsSource = objPositions;
         }
 
-        private void MachineSelectionOrderPosSelectionPage_Appearing(object sender, System.EventArgs e)
+        private void LayerCalcOrderPosSelectionPage_Appearing(object sender, System.EventArgs e)
         {
             
         }
 
-        private void MachineSelectionOrderPosSelectionPage_Disappearing(object sender, System.EventArgs e)
+        private void LayerCalcOrderPosSelectionPage_Disappearing(object sender, System.EventArgs e)
         {
             
         }

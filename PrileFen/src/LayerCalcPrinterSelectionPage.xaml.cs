@@ -42,17 +42,17 @@ namespace PrileFen
             _objMgr = objMgr;
             BindingContext = objMgr;
             Title = Properties.Resources.PrinterSelection;
-            Appearing += RetailPrinterSelectionPage_Appearing;
-            Disappearing += RetailPrinterSelectionPage_Disappearing;
+            Appearing += LayerCalcPrinterSelectionPage_Appearing;
+            Disappearing += LayerCalcPrinterSelectionPage_Disappearing;
         }
 
-        private void RetailPrinterSelectionPage_Disappearing(object sender, EventArgs e)
+        private void LayerCalcPrinterSelectionPage_Disappearing(object sender, EventArgs e)
         {
             _objMgr.PrintersFound -= _objMgr_PrintersFound;
             _objMgr.NoPrintersFound -= _objMgr_NoPrintersFound;
         }
 
-        private void RetailPrinterSelectionPage_Appearing(object sender, EventArgs e)
+        private void LayerCalcPrinterSelectionPage_Appearing(object sender, EventArgs e)
         {
             // Handlers are attached on every Appearing and detached on Disappearing, so they never
             // stack up when the page is shown again.

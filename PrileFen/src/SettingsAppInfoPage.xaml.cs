@@ -33,7 +33,7 @@ namespace PrileFen
         private Label txtMinServiceNumber;
         private Label txtSQLServerStatusLabel;
         private Label txtSQLServerStatus;
-        private ImageButton btnWifiPing;
+        private ImageButton btnSQLServerPing;
         private Label txtCurrentServiceNumberLabel;
         private Label txtCurrentServiceNumber;
         private ImageButton btnServicePing;
@@ -72,8 +72,8 @@ namespace PrileFen
             // Manager events are attached on Appearing and detached on Disappearing so replies
             // arriving after the page is hidden do not update its labels, and re-showing the page
             // does not add duplicate handlers.
-            Appearing += SettingsPage_Appearing;
-            Disappearing += SettingsPage_Disappearing;
+            Appearing += SettingsAppInfoPage_Appearing;
+            Disappearing += SettingsAppInfoPage_Disappearing;
 
             // Binding to the page itself is what lets the XAML read the VersionNumber property.
             BindingContext = this;
@@ -83,7 +83,7 @@ namespace PrileFen
         /// Subscribes before ShowLabels so any reply raised while the page is visible reaches these
         /// handlers.
         /// </summary>
-        private void SettingsPage_Appearing(object sender, EventArgs e)
+        private void SettingsAppInfoPage_Appearing(object sender, EventArgs e)
         {
             if (_objMgr != null)
             {
@@ -96,7 +96,7 @@ namespace PrileFen
              }
         }
 
-        private void SettingsPage_Disappearing(object sender, EventArgs e)
+        private void SettingsAppInfoPage_Disappearing(object sender, EventArgs e)
         {
             if (_objMgr != null)
             {
@@ -530,7 +530,7 @@ namespace PrileFen
 
             txtSQLServerStatusLabel = AddCaptionLabel(infoGrid, "CheckServerConnection", 4, 0, 7, true);
             txtSQLServerStatus = AddValueLabel(infoGrid, 5, 0, 7, true);
-            btnWifiPing = AddImageButton(infoGrid, "Umlagern.png", 4, 7, 2, BtnSQLServerPing_Clicked);
+            btnSQLServerPing = AddImageButton(infoGrid, "Umlagern.png", 4, 7, 2, BtnSQLServerPing_Clicked);
 
             txtCurrentServiceNumberLabel = AddCaptionLabel(infoGrid, "CurrentServiceVersion", 6, 4, 3, true);
             txtCurrentServiceNumber = AddValueLabel(infoGrid, 7, 4, 3, true);
