@@ -413,58 +413,58 @@ namespace PrileFen
                     // Labels whose Text is null open no popup at all.
                     if (sender is Label && ((Label)sender).Text != null)
                     {
-                        if ((Label)sender == txtDeviceNameLabel || (Label)sender == txtDeviceName)
+                        if (sender == txtDeviceNameLabel || sender == txtDeviceName)
                         {
                             title = txtDeviceNameLabel.Text;
                             body = txtDeviceName.Text;
                         }
-                        else if ((Label)sender == txtAppVersionNumberLabel || (Label)sender == txtAppVersionNumber)
+                        else if (sender == txtAppVersionNumberLabel || sender == txtAppVersionNumber)
                         {
                             title = txtAppVersionNumberLabel.Text;
                             body = txtAppVersionNumber.Text;
                         }
-                        else if ((Label)sender == txtServiceStatusLabel || (Label)sender == txtServiceStatus)
+                        else if (sender == txtServiceStatusLabel || sender == txtServiceStatus)
                         {
                             title = txtServiceStatusLabel.Text;
                             body = txtServiceStatus.Text;
                         }
-                        else if ((Label)sender == txtCurrentServiceNumberLabel
-                                || (Label)sender == txtCurrentServiceNumber)
+                        else if (sender == txtCurrentServiceNumberLabel
+                                || sender == txtCurrentServiceNumber)
                         {
                             title = txtCurrentServiceNumberLabel.Text;
                             body = txtCurrentServiceNumber.Text;
                         }
-                        else if ((Label)sender == txtMinServiceNumberLabel || (Label)sender == txtMinServiceNumber)
+                        else if (sender == txtMinServiceNumberLabel || sender == txtMinServiceNumber)
                         {
                             title = txtMinServiceNumberLabel.Text;
                             body = txtMinServiceNumber.Text;
                         }
-                        else if ((Label)sender == txtInternetStatusLabel || (Label)sender == txtInternetStatus)
+                        else if (sender == txtInternetStatusLabel || sender == txtInternetStatus)
                         {
                             title = txtInternetStatusLabel.Text;
                             body = txtInternetStatus.Text;
                         }
-                        else if ((Label)sender == txtSQLServerStatusLabel || (Label)sender == txtSQLServerStatus)
+                        else if (sender == txtSQLServerStatusLabel || sender == txtSQLServerStatus)
                         {
                             title = txtSQLServerStatusLabel.Text;
                             body = txtSQLServerStatus.Text;
                         }
-                        else if ((Label)sender == txtLicenceNumberLabel || (Label)sender == txtLicenceNumber)
+                        else if (sender == txtLicenceNumberLabel || sender == txtLicenceNumber)
                         {
                             title = txtLicenceNumberLabel.Text;
                             body = txtLicenceNumber.Text;
                         }
-                        else if ((Label)sender == txtLicenceStatusLabel || (Label)sender == txtLicenceStatus)
+                        else if (sender == txtLicenceStatusLabel || sender == txtLicenceStatus)
                         {
                             title = txtLicenceStatusLabel.Text;
                             body = txtLicenceStatus.Text;
                         }
-                        else if ((Label)sender == txtTimeLeftLabel || (Label)sender == txtTimeLeft)
+                        else if (sender == txtTimeLeftLabel || sender == txtTimeLeft)
                         {
                             title = txtTimeLeftLabel.Text;
                             body = txtTimeLeft.Text;
                         }
-                        else if ((Label)sender == txtLicenceExpiryDateLabel || (Label)sender == txtLicenceExpiryDate)
+                        else if (sender == txtLicenceExpiryDateLabel || sender == txtLicenceExpiryDate)
                         {
                             title = txtLicenceExpiryDateLabel.Text;
                             body = txtLicenceExpiryDate.Text;
@@ -625,7 +625,7 @@ namespace PrileFen
         {
             Label label = new Label
             {
-                Text = (string)((IMarkupExtension)new TranslateExtension { Text = textKey }).ProvideValue(null),
+                Text = (string)new TranslateExtension { Text = textKey }.ProvideValue(null),
                 Style = (Style)FindResource("LabelCaption")
             };
             if (tappable)

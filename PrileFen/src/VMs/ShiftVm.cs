@@ -90,11 +90,11 @@ namespace PrileFen.VMs
                         case 1:
                             return Tools.ImagePathOnPlatform("Morning.png");
                         case 2:
-                            return Tools.ImagePathOnPlatform("Day.png"); ;
+                            return Tools.ImagePathOnPlatform("Day.png");
                         case 3:
-                            return Tools.ImagePathOnPlatform("Night.png"); ;
+                            return Tools.ImagePathOnPlatform("Night.png");
                         default:
-                            return Tools.ImagePathOnPlatform("Morning.png"); ;
+                            return Tools.ImagePathOnPlatform("Morning.png");
                     }
                 }
             }
