@@ -1200,8 +1200,6 @@ namespace PrileFen
         #region Log-File
         public async void ShareAppInfo(List<string> strInfo, DateTime dtTestTime)
         {
-            bool blnAppInfoShared = false;
-
             try
             {
                 //Develop prefix for filename
@@ -1220,12 +1218,9 @@ namespace PrileFen
                 {
                     await DependencyService.Get<IShare>().Show(Resources.Share, Resources.Share, filesToShare);
                 }
-
-                blnAppInfoShared = true;
             }
             catch (System.Exception err)
             {
-                blnAppInfoShared = false;
                 ShowMessage(true, err.Message);
             }
         }
@@ -1556,8 +1551,6 @@ namespace PrileFen
                 if (IsSessionAvailable() == true)
                 {
                     JObject o = new JObject();
-                    UserVm objLeader = _objUsers.Where(D => D.IsLeader == true).FirstOrDefault();
-                    List<UserVm> objMembers = _objUsers.Where(D => D.IsMember == true).ToList<UserVm>();
 
                     o["intSessionId"] = _intSessionId;
 

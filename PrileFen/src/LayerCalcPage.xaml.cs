@@ -328,7 +328,6 @@ namespace PrileFen
         {
             bool blnEnable = false;
             decimal decValue;
-            decimal decRemain = 0;
             decimal decWidth = 0;
             decimal decShrink = 0;
             int intCount = 0;
