@@ -87,16 +87,11 @@ namespace PrileFen
 
         #endregion
 
-        #region Potentially needed variables
-
         public string _strConsignmentPartner = Resources.NotFound;
         int _intLicenceIdent = 74;
         int _intSettingsTimerSeconds = 11;
 
         System.DateTime _dtLastActionTime = System.DateTime.MinValue;
-
-        #endregion
-        #region Confirmed variables
 
         bool _blnHasLicence;
         int _intSessionId;
@@ -122,7 +117,6 @@ namespace PrileFen
         int _intOrderPosToLoadOnce;
 
         const string _strMinServiceVersion = "165.01";
-        #endregion
 
         #endregion
         #region Constructor
