@@ -4,7 +4,7 @@ using static PrileFen.Tests.AppOnHost;
 namespace PrileFen.Tests
 {
     /// <summary>
-    /// Jobs 7 to 12: the production side, with a machine chosen on the settings page.
+    /// The production side, with a machine chosen on the settings page.
     /// </summary>
     public class ProductionTests
     {

@@ -9,7 +9,7 @@ using static PrileFen.Tests.AppOnHost;
 namespace PrileFen.Tests
 {
     /// <summary>
-    /// Jobs 2 to 6: the settings side, from the main page's btnSettings.
+    /// The settings side, from the main page's btnSettings.
     /// </summary>
     public class SettingsTests
     {

@@ -5,7 +5,7 @@ using static PrileFen.Tests.AppOnHost;
 namespace PrileFen.Tests
 {
     /// <summary>
-    /// Job 1: the app starts on the host and checks its licence.
+    /// The app starts on the host and checks its licence.
     /// </summary>
     public class StartTests
     {

@@ -13,7 +13,7 @@ using static PrileFen.Tests.AppOnHost;
 namespace PrileFen.Tests
 {
     /// <summary>
-    /// Job 13: the manager's stop-reason calls, with a session at machine LC1 (3 seconds to a stop reason) and its stop reasons loaded.
+    /// The manager's stop-reason calls, with a session at machine LC1 (3 seconds to a stop reason) and its stop reasons loaded.
     /// </summary>
     public class StopReasonTests
     {
